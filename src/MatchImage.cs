@@ -218,7 +218,7 @@ namespace ZenviNo
         /// <param name="StitcherModeType"></param>
         /// <param name="MyErrorMessage"></param>
         /// <returns></returns>
-        public bool Stitcher(List<string> SourcePath, int StitcherModeType, string MyErrorMessage)
+        public bool Stitcher(List<string> SourcePath, int StitcherModeType, ref string MyErrorMessage)
         {
             try
             {
@@ -250,12 +250,12 @@ namespace ZenviNo
 
                 if (StitcherModeType == 1)
                 {
-                    stitcher.EstimateTransform(mats);
-                    stitcher.ComposePanorama(myImageOut);
+                    sts = stitcher.EstimateTransform(mats);
+                    if (sts == OpenCvSharp.Stitcher.Status.OK) sts = stitcher.ComposePanorama(myImageOut);
                 }
                 if (StitcherModeType == 2)
                 {
-                    stitcher.Stitch(mats, myImageOut);
+                    sts = stitcher.Stitch(mats, myImageOut);
                 }
 
                 if (sts != OpenCvSharp.Stitcher.Status.OK)
@@ -282,7 +282,7 @@ namespace ZenviNo
         /// <param name="ResultImgae"></param>
         /// <param name="MyErrorMessage"></param>
         /// <returns></returns>
-        public bool ImageTile(List<Image> SourceImages, Image ResultImgae, string MyErrorMessage)
+        public bool ImageTile(List<Image> SourceImages, Image ResultImgae, ref string MyErrorMessage)
         {
             try
             {
@@ -333,7 +333,7 @@ namespace ZenviNo
         /// <param name="ResultImgae"></param>
         /// <param name="MyErrorMessage"></param>
         /// <returns></returns>
-        public bool ImageTile(List<string> SourcePath, Image ResultImgae, string MyErrorMessage)
+        public bool ImageTile(List<string> SourcePath, Image ResultImgae, ref string MyErrorMessage)
         {
             try
             {
@@ -424,7 +424,7 @@ namespace ZenviNo
             Rectangle Rect = new Rectangle(0, 0, bit.Width, bit.Height);
             System.Drawing.Imaging.BitmapData data = bit.LockBits(Rect,
                  System.Drawing.Imaging.ImageLockMode.ReadOnly, bit.PixelFormat);
-            HOperatorSet.GenImageInterleaved(out ho_Image, data.Scan0, "rgbx", bit.Width, bit.Height,
+            HOperatorSet.GenImageInterleaved(out ho_Image, data.Scan0, "bgrx", bit.Width, bit.Height,
                 0, "byte", bit.Width, bit.Height, 0, 0, -1, 0);
             bit.UnlockBits(data);
             return ho_Image;
@@ -497,13 +497,13 @@ namespace ZenviNo
                     if (MyStitcherModeType <= 2)
                     {
 
-                        if (Stitcher(myImageFiles, MyStitcherModeType, MyErrorMessage))
+                        if (Stitcher(myImageFiles, MyStitcherModeType, ref MyErrorMessage))
                             UI_Matchimage.Instance.hWindow_Final1.HobjectToHimage(Bitmap2HObject(MyResultImage));
                     }
                     //图像 列/行 拼接
                     if (MyStitcherModeType >= 3)
                     {
-                        if (ImageTile(myImageFiles,MyResultImage,MyErrorMessage))
+                        if (ImageTile(myImageFiles,MyResultImage,ref MyErrorMessage))
                         {
                             if((MyImageOut.Cols > 32768))
                             {
