@@ -48,7 +48,7 @@ namespace ZenviNo
                 Controls.Add(radioButtons[i]);
             }
             btn_run.Click += btn_run_Click;
-            Controls.AddRange(new Control[] { linkControls1, hWindow_Final1, btn_run, lbl_message });
+            Controls.AddRange(new Control[] { hWindow_Final1, btn_run, lbl_message });
         }
 
         /// <summary>
