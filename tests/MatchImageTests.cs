@@ -118,7 +118,7 @@ namespace ZenviNo
         [Fact]
         public void ImageTile_ImageList_GivesResultImage()
         {
-            new UI_Job();
+            new UI_Job(); // 先建窗体，再加载 OpenCV（GTK 2 与 GTK 3 不能反过来）
             MatchImage matchImage = new MatchImage { StitcherModeType = 3 };
             string message = null;
             Assert.True(matchImage.ImageTile(new List<Image> { Filled(30, 20, Color.Red), Filled(10, 20, Color.Blue) }, null, ref message));
