@@ -486,6 +486,7 @@ namespace ZenviNo
         public override bool ExeModule()
         {
             MyErrorMessage = string.Empty;
+            MyResultImage = null;
             try
             {
 

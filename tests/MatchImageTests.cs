@@ -134,7 +134,10 @@ namespace ZenviNo
             string wide = Save(Filled(16400, 2, Color.Red), "wide");
             Assert.Equal("运行失败：无法读取：" + missing, Run(2, missing, red).lbl_message.Text);
             Assert.Equal("运行失败：图像宽度已达转换极限，无法显示！", Run(3, wide, wide).lbl_message.Text);
-            Assert.StartsWith("运行失败：无法拼接图像, 错误代码 = ", Run(2, red, blue).lbl_message.Text);
+            UI_Matchimage ui = Run(3, red, blue);
+            ui.radioButton2.Checked = true;
+            ui.btn_run.PerformClick(); // 先前成功的结果不能再作为这次的输出
+            Assert.StartsWith("运行失败：无法拼接图像, 错误代码 = ", ui.lbl_message.Text);
         }
     }
 }
