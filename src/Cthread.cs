@@ -50,7 +50,7 @@ namespace ZenviNo
         /// <summary>
         /// 按名称和类型获取输出
         /// </summary>
-        public object GeOutPutParamByName(string name, DataType type)
+        public object GetOutPutParamByName(string name, DataType type)
         {
             object value;
             outPutParams.TryGetValue(name + "," + type, out value);

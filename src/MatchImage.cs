@@ -388,7 +388,7 @@ namespace ZenviNo
 
                 if (Linkstring != null)
                 {
-                    sender = unitCell.GeOutPutParamByName(Linkstring, nametype); myImageFiles = (List<string>)sender;
+                    sender = unitCell.GetOutPutParamByName(Linkstring, nametype); myImageFiles = (List<string>)sender;
                     if (UI_Matchimage.Instance.Visible)
                     {
                         if (unitCell.jobName == Cthread.FindJobByName(UI_Job.M_instance.tbc_jobs.SelectedTab.Text).jobName)

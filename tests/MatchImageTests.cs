@@ -40,7 +40,7 @@ namespace ZenviNo
 
         static HImage Published()
         {
-            return (HImage)Cthread.FindJobByName("流程1").GeOutPutParamByName("图像", DataType.HImage);
+            return (HImage)Cthread.FindJobByName("流程1").GetOutPutParamByName("图像", DataType.HImage);
         }
 
         static Color Shown(UI_Matchimage ui, int x, int y)
