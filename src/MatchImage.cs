@@ -383,7 +383,7 @@ namespace ZenviNo
         {
             try
             {
-                if (sender == null) sender = new object(); unitCell = GetJoeName();
+                if (sender == null) sender = new object(); unitCell = GetJob();
                 var nametype = UI_Matchimage.Instance.linkControls1.DataType;
 
                 if (Linkstring != null)

@@ -21,7 +21,7 @@ namespace ZenviNo
         /// <summary>
         /// 获取工具所在的流程
         /// </summary>
-        public Cthread GetJoeName()
+        public Cthread GetJob()
         {
             return Cthread.FindJobByName(jobName);
         }
@@ -31,7 +31,7 @@ namespace ZenviNo
         /// </summary>
         public void AddOutPutParam(string name, string type, object value)
         {
-            GetJoeName().AddOutPutParam(name, type, value);
+            GetJob().AddOutPutParam(name, type, value);
         }
     }
 }
