@@ -473,7 +473,7 @@ namespace ZenviNo
         /// <summary>
         /// 修改滑块默认值
         /// </summary>
-        internal void LoadFrom()
+        internal void LoadForm()
         {
             UI_Matchimage.Instance.cNumericUpDown1.Value = 1.0;
             UI_Matchimage.Instance.cNumericUpDown2.Value = 0.6;

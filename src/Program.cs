@@ -28,7 +28,7 @@ namespace ZenviNo
             MatchImage matchImage = new MatchImage { Linkstring = "图像文件" };
             job.AddTool(matchImage);
             ui_Matchimage.matchImage = matchImage;
-            matchImage.LoadFrom();
+            matchImage.LoadForm();
             ui_Job.Show();
             ui_Matchimage.Show(ui_Job);
             matchImage.Getimage();
