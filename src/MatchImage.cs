@@ -21,7 +21,7 @@ namespace ZenviNo
 
         internal string Linkstring;
         [NonSerialized]
-        private HImage intputimage;
+        private HImage inputimage;
         
         List<string> myImageFiles; // 输入引用的文件路径数组
         List<Image> myImages;//输入的Image列表图像
@@ -394,10 +394,10 @@ namespace ZenviNo
                         if (unitCell.jobName == Cthread.FindJobByName(UI_Job.M_instance.tbc_jobs.SelectedTab.Text).jobName)
                         {
 
-                            if (intputimage == null) intputimage = new HImage();
-                            intputimage.ReadImage(myImageFiles[0]);
+                            if (inputimage == null) inputimage = new HImage();
+                            inputimage.ReadImage(myImageFiles[0]);
 
-                            UI_Matchimage.Instance.hWindow_Final1.HobjectToHimage(intputimage);
+                            UI_Matchimage.Instance.hWindow_Final1.HobjectToHimage(inputimage);
                         }
                     }
                 }
