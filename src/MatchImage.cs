@@ -265,7 +265,6 @@ namespace ZenviNo
                 }
                 else
                 {
-                    var ImageParam = new ImageEncodingParam(ImwriteFlags.JpegQuality, 100);
                     MyResultImage = MyImageOut.ToBitmap();
 
                     return true;
@@ -435,7 +434,7 @@ namespace ZenviNo
             HImage hImage = new HImage();
             System.Drawing.Imaging.BitmapData bitmapData;
             Rectangle rect;
-            IntPtr Scan0P, Scan0;
+            IntPtr Scan0;
             rect = new Rectangle(0, 0, bImage24.Width, bImage24.Height);
             Bitmap bImage24Copy = new Bitmap(bImage24.Width, bImage24.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             Graphics dc = Graphics.FromImage(bImage24Copy);
@@ -447,8 +446,7 @@ namespace ZenviNo
                 System.Drawing.Imaging.ImageLockMode.ReadOnly,
                 System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             Scan0 = bitmapData.Scan0;
-            Scan0P = Scan0;
-            hImage.GenImageInterleaved(Scan0P, "bgr", bImage24.Width, bImage24.Height, -1, "byte", bImage24.Width, bImage24.Height, 0, 0, -1, 0);
+            hImage.GenImageInterleaved(Scan0, "bgr", bImage24.Width, bImage24.Height, -1, "byte", bImage24.Width, bImage24.Height, 0, 0, -1, 0);
             bImage24.UnlockBits(bitmapData);
             return hImage;
 
@@ -458,14 +456,13 @@ namespace ZenviNo
             HImage hImage = new HImage();
             System.Drawing.Imaging.BitmapData bitmapData;
             Rectangle rect;
-            IntPtr Scan0P, Scan0;
+            IntPtr Scan0;
             rect = new Rectangle(0, 0, bImage8.Width, bImage8.Height);
             bitmapData = bImage8.LockBits(rect,
                 System.Drawing.Imaging.ImageLockMode.ReadOnly,
                 System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
             Scan0 = bitmapData.Scan0;
-            Scan0P = Scan0;
-            hImage.GenImage1("byte", bImage8.Width, bImage8.Height, Scan0P);
+            hImage.GenImage1("byte", bImage8.Width, bImage8.Height, Scan0);
             bImage8.UnlockBits(bitmapData);
             return hImage;
         }
