@@ -246,7 +246,7 @@ namespace ZenviNo
                 if (myImageOut == null)
                     myImageOut = new Mat();
 
-                OpenCvSharp.Stitcher.Status sts = 0;
+                OpenCvSharp.Stitcher.Status sts = OpenCvSharp.Stitcher.Status.OK;
 
                 if (StitcherModeType == 1)
                 {
